@@ -40,7 +40,7 @@ public class PgSqlProvider : BaseProvider
         var database = connectionConfig.GetStringValue("database");
         var userName = connectionConfig.GetStringValue("username");
         var password = connectionConfig.GetStringValue("password");
-        var constr = "Host=" + host + ";Database=" + database + ";Username=" + userName + ";Password=" + password;
+        var constr = "Host=" + host + ";Port=" + connectionConfig.GetStringValue("port") + ";Database=" + database + ";Username=" + userName + ";Password=" + password;
         var Provider = new PgSqlProvider(constr);
         return Provider;
     }
@@ -139,7 +139,7 @@ public class PgSqlProvider : BaseProvider
 
     public override string SqlGetInsertIncreaseId()
     {
-        return ";select last_insert_id();";
+        return ";select lastval();";
     }
 
     public override char GetParameterTag()
@@ -149,12 +149,12 @@ public class PgSqlProvider : BaseProvider
 
     public override string QuoteName(string Name)
     {
-        return "`" + Name + "`";
+        return "\"" + Name + "\"";
     }
 
     public override string SqlCastVarchar(string field, int len)
     {
-        return "  cast(" + field + " as char)  ";
+        return "  cast(" + field + " as varchar)  ";
     }
 
     public override string SqlConcat(params string[] fields)
@@ -164,7 +164,7 @@ public class PgSqlProvider : BaseProvider
 
     public override string SqlIsNull(string field, string nullValue)
     {
-        return " ifnull(" + field + "," + nullValue + ") ";
+        return " coalesce(" + field + "," + nullValue + ") ";
     }
 
     public override string SqlSelectTop(int top, string Tables, string wheres, string orderbys, params string[] fields)

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace com.jalvanix.zmrunlib.appcom.common.framework;
+
+//A list of strings
+public class ZmStringList : List<string>
+{
+    public string Join(string separator)
+    {
+        return string.Join(separator, this);
+    }
+}
