@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Linq;
-using com.jalvanix.zmrunlib.appcom.common.db;
 using com.jalvanix.zmrunlib.appcom.common.framework;
 using Xunit;
 
