@@ -102,8 +102,8 @@ public class PgSqlProvider : BaseProvider
         {
             case "LOB":
                 return NpgsqlDbType.Bytea;
-            // DATETIME and DATE both map to Date.
             case "DATETIME":
+                return NpgsqlDbType.Timestamp;
             case "DATE":
                 return NpgsqlDbType.Date;
             case "NUMERIC":
@@ -114,10 +114,10 @@ public class PgSqlProvider : BaseProvider
             case "BIGINT":
                 return NpgsqlDbType.Bigint;
             case "DECIMAL":
-                return NpgsqlDbType.Money;
+                return NpgsqlDbType.Numeric;
             case "BOOL":
             case "BOOLEAN":
-                return NpgsqlDbType.Bit;
+                return NpgsqlDbType.Boolean;
             default:
                 return NpgsqlDbType.Varchar;
         }
@@ -154,7 +154,7 @@ public class PgSqlProvider : BaseProvider
 
     public override string SqlCastVarchar(string field, int len)
     {
-        return "  cast(" + field + " as varchar)  ";
+        return "  cast(" + field + " as varchar(" + len + "))  ";
     }
 
     public override string SqlConcat(params string[] fields)

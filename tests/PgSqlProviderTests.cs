@@ -53,30 +53,31 @@ public class PgSqlProviderTests
     public void ParametersInsertSelectAndOutput()
     {
         var p = Provider();
-        Scalar(p, "drop table if exists test_params; create table test_params (id serial, i int, b bigint, s varchar, n float8, d date, l bytea, m money, e varchar)");
+        Scalar(p, "drop table if exists test_params; create table test_params (id serial, i int, b bigint, s varchar, n float8, d timestamp, l bytea, m numeric, e varchar, o boolean)");
         using var connection = p.GetConnection();
         var cmd = p.CreateCommand(connection);
-        cmd.CommandText = p.ProcessCommandText("insert into test_params (i, b, s, n, d, l, m, e) values (?i, ?b, ?s, ?n, ?d, ?l, ?m, ?e)" + p.SqlGetInsertIncreaseId());
+        cmd.CommandText = p.ProcessCommandText("insert into test_params (i, b, s, n, d, l, m, e, o) values (?i, ?b, ?s, ?n, ?d, ?l, ?m, ?e, ?o)" + p.SqlGetInsertIncreaseId());
         p.AddCmdParam(cmd, new ZmSqlParam { ParamName = "i", DataType = "INT" }, 7);
         p.AddCmdParam(cmd, new ZmSqlParam { ParamName = "b", DataType = "BIGINT" }, 9000000000L);
         p.AddCmdParam(cmd, new ZmSqlParam { ParamName = "s", DataType = "VARCHAR", LenSize = 8000 }, "text");
         p.AddCmdParam(cmd, new ZmSqlParam { ParamName = "n", DataType = "NUMERIC" }, 1.5);
-        p.AddCmdParam(cmd, new ZmSqlParam { ParamName = "d", DataType = "DATE" }, new DateTime(2026, 12, 13));
+        p.AddCmdParam(cmd, new ZmSqlParam { ParamName = "d", DataType = "DATETIME" }, new DateTime(2026, 12, 13, 10, 30, 0));
         p.AddCmdParam(cmd, new ZmSqlParam { ParamName = "l", DataType = "LOB" }, new byte[] { 1, 2 });
-        p.AddCmdParam(cmd, new ZmSqlParam { ParamName = "m", DataType = "DECIMAL" }, 3.25m);
+        p.AddCmdParam(cmd, new ZmSqlParam { ParamName = "m", DataType = "DECIMAL" }, 3.125m);
+        p.AddCmdParam(cmd, new ZmSqlParam { ParamName = "o", DataType = "BOOL" }, true);
         p.AddCmdParam(cmd, new ZmSqlParam { ParamName = "e", DataType = "VARCHAR", LenSize = 10 }, null);
         Assert.Equal(-1, cmd.Parameters["@s"].Size);
         Assert.Equal(0, cmd.Parameters["@e"].Size);
         Assert.Equal(1L, cmd.ExecuteScalar());
 
         cmd = p.CreateCommand(connection);
-        cmd.CommandText = p.ProcessCommandText("select i, b, s, n, d, l, m, e from test_params where id = ?id");
+        cmd.CommandText = p.ProcessCommandText("select i, b, s, n, d, l, m, e, o from test_params where id = ?id");
         p.AddCmdParam(cmd, new ZmSqlParam { ParamName = "id", DataType = "LONG" }, 1L);
         using (var reader = cmd.ExecuteReader())
         {
             Assert.True(reader.Read());
-            Assert.Equal(new object[] { 7, 9000000000L, "text", 1.5, new DateOnly(2026, 12, 13), new byte[] { 1, 2 }, 3.25m, DBNull.Value },
-                Enumerable.Range(0, 8).Select(reader.GetValue).ToArray());
+            Assert.Equal(new object[] { 7, 9000000000L, "text", 1.5, new DateTime(2026, 12, 13, 10, 30, 0), new byte[] { 1, 2 }, 3.125m, DBNull.Value, true },
+                Enumerable.Range(0, 9).Select(reader.GetValue).ToArray());
         }
 
         cmd = p.CreateCommand(connection);
@@ -115,7 +116,7 @@ public class PgSqlProviderTests
         var p = Provider();
         Assert.Equal("ab", Scalar(p, "select" + p.SqlConcat("'a'", "'b'")));
         Assert.Equal("x", Scalar(p, "select" + p.SqlIsNull("null", "'x'")));
-        Assert.Equal("hello", Scalar(p, "select" + p.SqlCastVarchar("'hello'", 10)));
+        Assert.Equal("he", Scalar(p, "select" + p.SqlCastVarchar("'hello'", 2)));
         Assert.Equal(1, Scalar(p, "select " + p.QuoteName("Mixed Name") + " from (select 1 as " + p.QuoteName("Mixed Name") + ") t"));
     }
 }
