@@ -29,9 +29,7 @@ public class PgSqlProvider : BaseProvider
 
     public static BaseProvider CreateProvider()
     {
-        var Provider = new PgSqlProvider();
-
-        return Provider;
+        return new PgSqlProvider();
     }
 
     public static BaseProvider CreateByConfig(ZmHash connectionConfig)
@@ -41,8 +39,7 @@ public class PgSqlProvider : BaseProvider
         var userName = connectionConfig.GetStringValue("username");
         var password = connectionConfig.GetStringValue("password");
         var constr = "Host=" + host + ";Port=" + connectionConfig.GetStringValue("port") + ";Database=" + database + ";Username=" + userName + ";Password=" + password;
-        var Provider = new PgSqlProvider(constr);
-        return Provider;
+        return new PgSqlProvider(constr);
     }
 
     public static ZmReturnMsg Test(string hostname, string database, int port, string userName, string password)
@@ -125,9 +122,7 @@ public class PgSqlProvider : BaseProvider
 
     public override DbDataAdapter CreateDbDataAdapter(DbCommand cmd)
     {
-        var mysqlAdapter = new NpgsqlDataAdapter(cmd as NpgsqlCommand);
-
-        return mysqlAdapter;
+        return new NpgsqlDataAdapter(cmd as NpgsqlCommand);
     }
 
     public override DbCommand CreateCommand(ZmConnection connection)
