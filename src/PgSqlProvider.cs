@@ -50,14 +50,14 @@ public class PgSqlProvider : BaseProvider
         connectionConfig.Add("port", port);
         connectionConfig.Add("username", userName);
         connectionConfig.Add("password", password);
-        var Provider = CreateByConfig(connectionConfig);
+        var provider = CreateByConfig(connectionConfig);
 
         try
         {
             // The test counts as passed only if listing the tables succeeds. Any exception is
             // caught and its message returned as the error.
-            var mysb = Provider.GetAllTables().Join(",");
-            return ZmReturnMsg.OkMsg("测试成功！获取到所有表为：" + mysb);
+            var tables = provider.GetAllTables().Join(",");
+            return ZmReturnMsg.OkMsg("测试成功！获取到所有表为：" + tables);
         }
         catch (Exception e)
         {
